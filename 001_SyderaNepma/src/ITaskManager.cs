@@ -44,5 +44,5 @@ namespace Sydera.Nepma {
     /// <summary>
     /// Milestone pauses come from tasks marked IsMilestone; Error pauses come from failures.
     /// </summary>
-    public enum PausedReasonType { Error, Milestone }
+    public enum PausedReasonType { Error, Milestone, AbortedTaskSkipped }
 }
