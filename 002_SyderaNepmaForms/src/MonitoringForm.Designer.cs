@@ -83,7 +83,8 @@ namespace Sydera.Nepma.Forms {
 
 		private void InitializePerformanceCounters() {
 
-			var entryName = Assembly.GetEntryAssembly().GetName().Name;
+			// Mono names the instances of the Process category by process id.
+			var entryName = Type.GetType("Mono.Runtime") != null ? Process.GetCurrentProcess().Id.ToString() : Assembly.GetEntryAssembly().GetName().Name;
 
 			pfcMemoryUsage.InstanceName = entryName;
 			pfcCpuUsage.InstanceName = entryName;
