@@ -347,14 +347,13 @@ namespace Sydera.Nepma
                 int currentGroup = _runningTasks[0].ParallelizationGroup;
 
                 // The snapshot is needed because TaskBase.Stop raises Aborted synchronously, and
-                // that handler removes the task from _runningTasks during this loop. The lock is
-                // re-entrant on the same thread.
+                // that handler counts the task as aborted and removes it from _runningTasks during
+                // this loop. The lock is re-entrant on the same thread.
                 foreach (var t in _runningTasks.ToArray())
                 {
                     if (currentGroup == t.ParallelizationGroup)
                     {
                         t.Stop();
-                        _abortedTasks.Add(t);
                     }
                 }
             }
@@ -431,8 +430,13 @@ namespace Sydera.Nepma
                     if (_runningTasks.Count > 0)
                     {
                         // The end of a group is noticed up to 500 ms late.
-                        Thread.Sleep(500);
+                        Monitor.Wait(_runningTasks, 500);
                         continue;
+                    }
+                    // A pause that emptied the list while this loop waited for the lock ends it here.
+                    if (!_runSupervisor)
+                    {
+                        break;
                     }
                 }
 
@@ -449,7 +453,9 @@ namespace Sydera.Nepma
                     int currentGroup = _runnableTasks.Peek().ParallelizationGroup;
                     bool groupchecking = true;
                     bool isFirstTask = true;
-                    // The first task must always be taken, after it's checked the group.
+                    // The first task must always be taken, after it's checked the group. The whole
+                    // group joins _runningTasks before any of its callbacks can empty it.
+                    lock (_runningTasks)
                     do
                     {
                         if (_runnableTasks.Count > 0)
@@ -468,7 +474,6 @@ namespace Sydera.Nepma
                                 t.Aborted += new EventHandler<ManageableTaskEventArgs>(aTask_Aborted);
                                 t.TaskProgressChanged += new EventHandler<TaskProgressChangedEventArgs>(aTask_ProgressChanged);
                                 t.TaskExceptionThrown += new EventHandler<TaskExceptionThrownEventArgs>(aTask_TaskExceptionThrown);
-                                t.Run();
                                 OnTaskStarted(new ManageableTaskEventArgs(t.UniqueId, t.Name, "Started"));
                                 _runningTasks.Add(t);
                                 OnPropertyChanged("RemainingTasksCount");
@@ -480,6 +485,7 @@ namespace Sydera.Nepma
                                     _mustPauseAfterCurrentGroup = true;
                                     _pausedEventArgs = new PausedEventArgs(PausedReasonType.Milestone, "Milestone");
                                 }
+                                t.Run();
                                 isFirstTask = false;
                             }
                             else
