@@ -31,13 +31,11 @@ namespace Sydera.Nepma.Stats {
             // as it was.
             if (null == tm) throw new ArgumentNullException("tm");
 
-            // Set before UnregisterEvents, which reads only _manager and needs it non-null.
-            // Removing first keeps a second Register with the same instance from subscribing each
-            // handler twice.
-            _manager = tm;
+            // Removes the handlers from the previous manager, if any. Removing first also keeps a
+            // second Register with the same instance from subscribing each handler twice.
+            Unregister();
 
-            // Removes event if already registered
-            UnregisterEvents();
+            _manager = tm;
 
             // Register events
             // Listen to task manager events
@@ -86,7 +84,9 @@ namespace Sydera.Nepma.Stats {
         /// <param name="sender">manager</param>
         /// <param name="e">none</param>
         void _manager_Started(object sender, EventArgs e) {
-            throw new Exception("The method or operation is not implemented.");
+            lock (_sessions) {
+                _sessions.Add(new Session { StartedAt = DateTime.Now });
+            }
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Sydera.Nepma.Stats {
         /// <param name="sender">manager</param>
         /// <param name="e">none</param>
         void _manager_Completed(object sender, EventArgs e) {
-            throw new Exception("The method or operation is not implemented.");
+            Count(s => s.CompletedAt = DateTime.Now);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Sydera.Nepma.Stats {
         /// <param name="sender">manager</param>
         /// <param name="e">manager event arg</param>
         void _manager_TaskStarted(object sender, ManageableTaskEventArgs e) {
-            throw new Exception("The method or operation is not implemented.");
+            Count(s => s.StartedTasksCount++);
         }
 
         /// <summary>
@@ -113,15 +113,26 @@ namespace Sydera.Nepma.Stats {
         /// <param name="sender">manager</param>
         /// <param name="e">manager event arg</param>
         void _manager_TaskCompleted(object sender, ManageableTaskEventArgs e) {
-            throw new Exception("The method or operation is not implemented.");
+            Count(s => s.CompletedTasksCount++);
         }
 
         void _manager_TaskAborted(object sender, ManageableTaskEventArgs e) {
-            throw new Exception("The method or operation is not implemented.");
+            Count(s => s.AbortedTasksCount++);
         }
 
         void _manager_TaskExceptionThrown(object sender, TaskExceptionThrownEventArgs e) {
-            throw new Exception("The method or operation is not implemented.");
+            Count(s => s.ExceptionsCount++);
+        }
+
+        /// <summary>
+        /// Applies a change to the newest session, under the lock, since the manager raises its
+        /// events from several threads
+        /// </summary>
+        /// <param name="change">change to apply</param>
+        private void Count(Action<Session> change) {
+            lock (_sessions) {
+                if (_sessions.Count > 0) change(_sessions[_sessions.Count - 1]);
+            }
         }
 
         #endregion Manager events
