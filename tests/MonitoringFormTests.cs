@@ -80,16 +80,17 @@ namespace Sydera.Nepma.Tests
             var failing = new TestTask("failing") { Work = () => throw new InvalidOperationException("boom") };
             var waiting = new TestTask("waiting");
             waiting.Work = () => { waiting.ReportProgress(50); gate.Wait(TestTask.Timeout); };
-            var unchecked_ = new TestTask("unchecked");
+            var skipped = new TestTask("skipped");
             var manager = new QuietManager();
             var started = new List<string>();
             manager.TaskStarted += (s, e) => started.Add(e.ID);
             try
             {
-                using (var form = new MonitoringForm { Manager = manager, Tasks = new TaskBase[] { ok, failing, waiting, unchecked_ } })
+                using (var form = new MonitoringForm { Manager = manager, Tasks = new TaskBase[] { ok, failing, waiting, skipped } })
                 {
                     form.Show();
                     var grid = (DataGridView)form.Controls["dgvTasks"];
+                    var label = form.Controls["gpbStats"].Controls["lblTasksDescription"];
                     ((Button)form.Controls["btnUncheckAll"]).PerformClick();
                     Assert.All(Enumerable.Range(0, 4), i => Assert.Equal(false, Cell(grid, i, "dgcCheck")));
                     ((Button)form.Controls["btnCheckAll"]).PerformClick();
@@ -106,11 +107,11 @@ namespace Sydera.Nepma.Tests
 
                     manager.StopCurrentGroup();
                     PumpUntil(() => manager.Done.IsSet);
-                    PumpUntil(() => form.Controls["gpbStats"].Controls["lblTasksDescription"].Text.StartsWith("0 restante(s), 0 en cours"));
+                    PumpUntil(() => label.Text.StartsWith("0 restante(s), 0 en cours"));
                     Assert.Equal("Interrompue", Cell(grid, 2, "dgcStatus"));
                     Assert.Equal("En attente", Cell(grid, 3, "dgcStatus"));
                     Assert.Equal(new[] { ok.UniqueId, failing.UniqueId, waiting.UniqueId }, started);
-                    Assert.Equal("0 restante(s), 0 en cours, 1 terminée(s), 2 interrompue(s)", form.Controls["gpbStats"].Controls["lblTasksDescription"].Text);
+                    Assert.Equal("0 restante(s), 0 en cours, 1 terminée(s), 2 interrompue(s)", label.Text);
                 }
             }
             finally
