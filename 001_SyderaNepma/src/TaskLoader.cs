@@ -49,9 +49,9 @@ namespace Sydera.Nepma {
             // GetTypes can throw ReflectionTypeLoadException when some types in the assembly fail
             // to load.
             foreach (Type item in asm.GetTypes()) {
-                // IsSubclassOf is false for TaskBase itself, so the base type is never
-                // instantiated.
-                if (item.IsSubclassOf(baseClassType)) {
+                // IsSubclassOf is false for TaskBase itself, and abstract subclasses cannot be
+                // created, so neither is ever instantiated.
+                if (item.IsSubclassOf(baseClassType) && !item.IsAbstract) {
                     types.Add(item);
                 }
             }

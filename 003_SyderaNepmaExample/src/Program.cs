@@ -27,14 +27,12 @@ namespace Sydera.Nepma.Example
     }
 
     /// <summary>
-    /// Reports its progress in percent for about two seconds, then finishes. The tasks below
-    /// derive from it, since TaskLoader creates every TaskBase subclass, abstract ones included.
+    /// Reports its progress in percent for about two seconds, then finishes. TaskLoader leaves
+    /// this abstract class out and creates the tasks below.
     /// </summary>
-    public class CopyTask : TaskBase
+    public abstract class ProgressTask : TaskBase
     {
-        public CopyTask() : this("Copie des fichiers", "copy", false, true, 1) { }
-
-        protected CopyTask(string name, string id, bool isMilestone, bool canBeParallelized, int group)
+        protected ProgressTask(string name, string id, bool isMilestone, bool canBeParallelized, int group)
             : base(name, isMilestone, canBeParallelized, group)
         {
             Id = id;
@@ -51,12 +49,17 @@ namespace Sydera.Nepma.Example
         }
     }
 
-    public class IndexTask : CopyTask
+    public class CopyTask : ProgressTask
+    {
+        public CopyTask() : base("Copie des fichiers", "copy", false, true, 1) { }
+    }
+
+    public class IndexTask : ProgressTask
     {
         public IndexTask() : base("Indexation", "index", false, true, 1) { }
     }
 
-    public class CheckTask : CopyTask
+    public class CheckTask : ProgressTask
     {
         public CheckTask() : base("Contrôle (jalon)", "check", true, false, 2) { }
     }
