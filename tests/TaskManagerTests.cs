@@ -68,6 +68,20 @@ namespace Sydera.Nepma.Tests
         }
 
         [Fact]
+        public void ACompletedHandlerCanStartTheSequenceAgain()
+        {
+            int runs = 0;
+            _manager.Completed += (s, e) => { if (++runs == 1) _manager.StartSequence(); };
+            _manager.AddTask(new TestTask("a"));
+
+            _manager.StartSequence();
+
+            WaitCompleted();
+            WaitCompleted();
+            Assert.Equal(2, _manager.FinishedTasksCount);
+        }
+
+        [Fact]
         public void StartNextGroupAndStartNextTaskStepThroughTheTasks()
         {
             var a = new TestTask("a", false, true, 1);

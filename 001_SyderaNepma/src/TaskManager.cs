@@ -272,7 +272,9 @@ namespace Sydera.Nepma
             int currentGroup = _availableTasks.Peek().ParallelizationGroup;
             bool groupchecking = true;
             bool isFirstTask = true;
-            // The first task must always be taken, after it's checked the group.
+            // The first task must always be taken, after it's checked the group. The supervisor
+            // dequeues from _runnableTasks at the same time.
+            lock (_runnableTasks)
             do
             {
                 if (_availableTasks.Count > 0)
@@ -394,10 +396,11 @@ namespace Sydera.Nepma
                 if (!_runSupervisor)
                 {
                     //Has been aborted or paused
-                    if (_supervisor.IsAlive)
+                    if (_supervisor.IsAlive && _supervisor != Thread.CurrentThread)
                     {
                         // A stopped loop that is still alive, for example one sleeping in its
-                        // poll, is aborted so that two loops never drain the queue.
+                        // poll, is aborted so that two loops never drain the queue. Called from
+                        // its own Completed handler, the loop ends itself instead.
                         _supervisor.Abort();
                     }
                     _supervisor = new Thread(ProcessQueue);
@@ -447,7 +450,7 @@ namespace Sydera.Nepma
                         Thread.Sleep(0);
                         _runSupervisor = false;
                         OnCompleted();
-                        continue;
+                        break;
                     }
 
                     int currentGroup = _runnableTasks.Peek().ParallelizationGroup;
@@ -538,7 +541,10 @@ namespace Sydera.Nepma
             OnTaskExceptionThrown(e);
             lock (_abortedTasks)
             {
-                _abortedTasks.Add(t);
+                if (t != null)
+                {
+                    _abortedTasks.Add(t);
+                }
             }
             lock (_runningTasks)
             {
