@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Sydera.Nepma.Example;
@@ -49,8 +51,10 @@ namespace Sydera.Nepma.Tests
         public void OpensWithItsTextsLayoutAndTasks()
         {
             var tasks = new TaskBase[] { new TestTask("a", false, true, 1), new TestTask("b", false, true, 1), new TestTask("m", true, false, 2) };
+            BackgroundWorker counters;
             using (var form = new MonitoringForm { Manager = new TaskManager(), Tasks = tasks, HighlightParallelTasks = true })
             {
+                counters = (BackgroundWorker)typeof(MonitoringForm).GetField("bgwPerfCounters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 form.Show();
                 var grid = (DataGridView)form.Controls["dgvTasks"];
 
@@ -70,6 +74,8 @@ namespace Sydera.Nepma.Tests
                 form.Height += 100;
                 Assert.Equal(height + 100, grid.Height);
             }
+            // The status bar's counters stop with the form.
+            PumpUntil(() => !counters.IsBusy);
         }
 
         [Fact]

@@ -11,7 +11,7 @@ using System.Reflection;
 namespace Sydera.Nepma.Forms {
 	public partial class MonitoringForm {
 
-		private readonly bool _runPerfCounters = true;
+		private volatile bool _runPerfCounters = true;
 		private readonly Dictionary<string, int> _rowBindings = new Dictionary<string, int>();
 		private readonly Dictionary<int, TaskBase> _reverseRowBindings = new Dictionary<int, TaskBase>();
 
@@ -277,6 +277,7 @@ namespace Sydera.Nepma.Forms {
 		}
 
 		protected override void Dispose(bool disposing) {
+			_runPerfCounters = false;
 			if (disposing && (components != null)) {
 				components.Dispose();
 			}
