@@ -107,7 +107,7 @@ namespace Sydera.Nepma
             // Every set builds a new UniqueId from Id and the static counter shared by all
             // instances. Example: Id "copy" with the counter at 4 gives "copy5". Until Id is set,
             // UniqueId is null.
-            set { _id = value; _uniqueId = _id + (_uniqueCounter = _uniqueCounter + 1); }
+            set { _id = value; _uniqueId = _id + ++_uniqueCounter; }
         }
 
         #endregion

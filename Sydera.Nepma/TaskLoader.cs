@@ -30,12 +30,10 @@ namespace Sydera.Nepma {
             );
 
             List<TaskBase> res = new List<TaskBase>();
-            TaskBase tb;
             foreach (Type t in types) {
                 // Each found type must have a public parameterless constructor, or CreateInstance
                 // throws and no manager is built.
-                tb = Activator.CreateInstance(t) as TaskBase;
-                res.Add(tb);
+                res.Add(Activator.CreateInstance(t) as TaskBase);
             }
 
             // Sort relies on TaskBase's default comparison; it throws if TaskBase does not
