@@ -147,13 +147,12 @@ namespace Sydera.Nepma.Forms {
 			Color c1 = Color.Ivory, c2 = Color.Beige;
 			Color currentColor = c1;
 			int currentSequence = -1;
-			TaskBase task = null;
 
 			for (int i = 0; i < dgvTasks.RowCount; i++) {
 
 				if (_highlightParallels) {
 					// Surcoloriage des taches parallelisables
-					task = _reverseRowBindings[i];
+					var task = _reverseRowBindings[i];
 
 					if ((currentSequence != task.ParallelizationGroup) || (task.CanBeParallelized == false)) {
 						currentColor = (currentColor == c1) ? c2 : c1;
@@ -350,7 +349,7 @@ namespace Sydera.Nepma.Forms {
 			this.dgcCheck.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
 			this.dgcCheck.FalseValue = "false";
 			this.dgcCheck.FillWeight = 1F;
-			this.dgcCheck.HeaderText = global::Sydera.Nepma.Forms.Properties.Resources.dgcMilestone;
+			this.dgcCheck.HeaderText = global::Sydera.Nepma.Forms.Properties.Resources.dgcCheck;
 			this.dgcCheck.Name = "dgcCheck";
 			this.dgcCheck.TrueValue = "true";
 			resources.ApplyResources(this.dgcCheck, "dgcCheck");
@@ -359,7 +358,7 @@ namespace Sydera.Nepma.Forms {
 			// 
 			this.dgcParallelizable.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
 			this.dgcParallelizable.FillWeight = 1F;
-			this.dgcParallelizable.HeaderText = global::Sydera.Nepma.Forms.Properties.Resources.dgcMilestone;
+			this.dgcParallelizable.HeaderText = global::Sydera.Nepma.Forms.Properties.Resources.dgcParallelizable;
 			this.dgcParallelizable.Name = "dgcParallelizable";
 			this.dgcParallelizable.ReadOnly = true;
 			resources.ApplyResources(this.dgcParallelizable, "dgcParallelizable");

@@ -21,7 +21,7 @@ namespace Sydera.Nepma.Forms {
 			for (int i = 0; i < dgvTasks.Rows.Count; i++) {
 				// Only checked rows are reset to pending; unchecked rows keep the state of their
 				// previous run.
-				if (Convert.ToBoolean(dgvTasks.Rows[i].Cells[dgcCheck.Index].Value) != false) {
+				if (Convert.ToBoolean(dgvTasks.Rows[i].Cells[dgcCheck.Index].Value)) {
 					dgvTasks.Rows[i].Cells[dgcStatus.Index].Value = Properties.Resources.TaskStatePending;
 					dgvTasks.Rows[i].Cells[dgcStatus.Index].Style.ForeColor = Color.Gainsboro;
 				}
@@ -34,7 +34,7 @@ namespace Sydera.Nepma.Forms {
 			// Rows are taken in _reverseRowBindings key order, which LoadTasks fills as 0..n-1, so
 			// the manager receives the checked tasks in grid order.
 			foreach (var rowIndex in _reverseRowBindings.Keys) {
-				if (Convert.ToBoolean(dgvTasks.Rows[rowIndex].Cells[dgcCheck.Index].Value) == true) {
+				if (Convert.ToBoolean(dgvTasks.Rows[rowIndex].Cells[dgcCheck.Index].Value)) {
 					tasks.Add(_reverseRowBindings[rowIndex]);
 				}
 			}
@@ -58,14 +58,10 @@ namespace Sydera.Nepma.Forms {
 
 			// Tag is set only by SetTaskError, so rows without an error show nothing on
 			// double-click.
-			object result = dgvTasks.Rows[e.RowIndex].Tag;
-			Exception error;
 
 			// Détail des états d'erreur
 
-			if ((result != null) && (result is Exception exception)) {
-				error = exception;
-
+			if (dgvTasks.Rows[e.RowIndex].Tag is Exception error) {
 				MessageBox.Show(error.ToString(), Properties.Resources.MessageBoxCaptionInternalTaskError,
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
